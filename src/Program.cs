@@ -34,7 +34,7 @@ namespace LogWatcher
 
             //読み上げプロセスの準備をする
             Process ps = new Process();
-            ps.StartInfo.FileName = $@".\{Properties.Settings.Default.TtsCommand}";
+            ps.StartInfo.FileName = Path.Combine(".", Properties.Settings.Default.TtsCommand);
             ps.StartInfo.UseShellExecute = false;
             ps.StartInfo.CreateNoWindow = true;
 
