@@ -46,6 +46,10 @@ namespace LogWatcher.Tests
             }
             config.Save(Path.Combine(Folder, "LogWatcher.exe.config"));
             File.Copy(Path.Combine(Root, "src", "bin", "Release", "net48", "LogWatcher.exe"), Path.Combine(Folder, "LogWatcher.exe"));
+            foreach (var stub in Directory.GetFiles(Path.Combine(Root, "stubs")))
+            {
+                File.Copy(stub, Path.Combine(Folder, Path.GetFileName(stub)));
+            }
 
             var info = new ProcessStartInfo("mono", "LogWatcher.exe " + args)
             {
