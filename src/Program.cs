@@ -100,7 +100,11 @@ namespace LogWatcher
             readJobCancelToken = readJobCancel.Token;
             // Starts one byte before the current end rather than at it, so only text appended
             // after startup is read; Math.Max keeps an empty file at position zero.
-            Task.Run(() => { BackGroundFetch(currentFileInfo, Math.Max(0L, currentFileInfo.Length-1), readJobCancelToken); }, readJobCancel.Token);
+            // The task gets its file and token as locals, because an event may switch the fields
+            // before it runs.
+            FileInfo firstFileInfo = currentFileInfo;
+            CancellationToken firstToken = readJobCancelToken;
+            Task.Run(() => { BackGroundFetch(firstFileInfo, Math.Max(0L, firstFileInfo.Length-1), firstToken); }, readJobCancel.Token);
             //ファイル更新監視の仕組みを作る
             FileSystemWatcher watcher = new FileSystemWatcher();
             watcher.Path = Path.GetFullPath(Properties.Settings.Default.TargetPath);
@@ -136,7 +140,9 @@ namespace LogWatcher
                         readJobCancelToken = readJobCancel.Token;
                         // A newly created file is read from position zero, because all of its
                         // contents are new.
-                        Task.Run(() => { BackGroundFetch(currentFileInfo, 0, readJobCancelToken); }, readJobCancel.Token);
+                        FileInfo newFileInfo = currentFileInfo;
+                        CancellationToken newToken = readJobCancelToken;
+                        Task.Run(() => { BackGroundFetch(newFileInfo, 0, newToken); }, readJobCancel.Token);
                         LogPrint("INFO-01", $"こちらから追加テキストを読み上げるよ！ → {currentFileInfo.Name}");
                         waitCount = 0;
                     }
@@ -168,7 +174,8 @@ namespace LogWatcher
                             readJobCancel.Cancel(true);
                             readJobCancel = new CancellationTokenSource();
                             readJobCancelToken = readJobCancel.Token;
-                            Task.Run(() => { BackGroundFetch(finfo, 0, readJobCancelToken); }, readJobCancel.Token);
+                            CancellationToken newToken = readJobCancelToken;
+                            Task.Run(() => { BackGroundFetch(finfo, 0, newToken); }, readJobCancel.Token);
                             currentFileInfo = finfo;
                             LogPrint("INFO-02", $"こちらから追加テキストを読み上げるよ！ → {finfo.Name}");
                             // Setting zero and then decrementing leaves the count negative, which
@@ -213,6 +220,8 @@ namespace LogWatcher
                     // holds it open for writing.
                     using (FileStream fs = new FileStream(fi.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
+                        // A file truncated or rewritten shorter is read again from its start.
+                        if (filepos > fs.Length) filepos = 0;
                         fs.Position = filepos;
                         using (StreamReader sr = new StreamReader(fs, Encoding.GetEncoding(Properties.Settings.Default.CodePage)))
                         {
