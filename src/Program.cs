@@ -207,7 +207,6 @@ namespace LogWatcher
         /// <param name="pos">対象ファイル読み始め位置</param>
         private static void BackGroundFetch(FileInfo finfo,long pos,CancellationToken ct)
         {
-            var fi = finfo;
             long filepos = pos;
             while (true)
             {
@@ -218,7 +217,7 @@ namespace LogWatcher
                 {
                     // FileShare.ReadWrite lets the file be opened while the chat client still
                     // holds it open for writing.
-                    using (FileStream fs = new FileStream(fi.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    using (FileStream fs = new FileStream(finfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         // A file truncated or rewritten shorter is read again from its start.
                         if (filepos > fs.Length) filepos = 0;
@@ -277,7 +276,7 @@ namespace LogWatcher
                 {
                     Console.WriteLine("[INFO-85]{0}", ex.Message);
                 }
-                fi.Refresh();
+                finfo.Refresh();
                 Thread.Sleep(Properties.Settings.Default.FileFetchCycleMS);
             }
         }
